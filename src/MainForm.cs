@@ -66,9 +66,9 @@ namespace GTAIVModRemover
             move.Font = new Font(Font, FontStyle.Bold);
             move.Click += delegate { MoveTicked(); };
             Button keep = new Button { Text = "Keep selected", Width = 120, Height = 30 };
-            keep.Click += delegate { if (game != null) Keep(list.SelectedItems.Cast<ListViewItem>().Select(i => (ModEntry)i.Tag)); };
+            keep.Click += delegate { if (game != null) Report("Couldn't save the keep list: ", () => Keep(list.SelectedItems.Cast<ListViewItem>().Select(i => (ModEntry)i.Tag))); };
             Button keepFolder = new Button { Text = "Open keep lists", Width = 120, Height = 30 };
-            keepFolder.Click += delegate { Settings.OpenFolder(); };
+            keepFolder.Click += delegate { Report("Couldn't open the keep lists' folder: ", Settings.OpenFolder); };
             bottom.Controls.AddRange(new Control[] { move, keep, keepFolder });
 
             music = new MiniPlayer();
@@ -199,6 +199,13 @@ namespace GTAIVModRemover
                 try { Process.Start("steam://validate/" + game.SteamAppId); }
                 catch (Exception ex) { MessageBox.Show(this, "Couldn't open Steam: " + ex.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Warning); }
             }
+        }
+
+        /// <summary>Runs a job whose errors Settings hands to its caller, and tells them.</summary>
+        void Report(string what, Action job)
+        {
+            try { job(); }
+            catch (Exception ex) { MessageBox.Show(this, what + ex.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Warning); }
         }
 
         /// <summary>Size in B, KB, MB or GB.</summary>
