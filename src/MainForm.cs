@@ -195,13 +195,10 @@ namespace GTAIVModRemover
             if (game.SteamAppId != 0 && Games.IsSteamInstall(gameDir) &&
                 MessageBox.Show(this, "Verify the game's files in Steam now, so Steam restores any stock file a mod replaced?" +
                     (game.VerifyNote == null ? string.Empty : "\n\n" + game.VerifyNote), Text, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
-            {
-                try { Process.Start("steam://validate/" + game.SteamAppId); }
-                catch (Exception ex) { MessageBox.Show(this, "Couldn't open Steam: " + ex.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Warning); }
-            }
+                Report("Couldn't open Steam: ", () => Process.Start("steam://validate/" + game.SteamAppId));
         }
 
-        /// <summary>Runs a job whose errors Settings hands to its caller, and tells them.</summary>
+        /// <summary>Runs a job that may fail, and tells its error in a warning.</summary>
         void Report(string what, Action job)
         {
             try { job(); }
