@@ -110,10 +110,11 @@ namespace GTAIVModRemover
 
         private void Play(bool showErrors)
         {
-            // A vanished file clears the pick, which disables the play button via UpdateLabel.
+            // A vanished file clears the pick, which disables the play button via UpdateLabel, and
+            // stops the sound still looping from the loaded file.
             if (wavPath == null || !File.Exists(wavPath))
             {
-                wavPath = null; playing = false; UpdateLabel();
+                wavPath = null; Stop();
                 return;
             }
             try

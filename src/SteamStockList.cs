@@ -139,12 +139,13 @@ namespace GTAIVModRemover
                         for (int s = rel.LastIndexOf('\\'); s > 0; s = rel.LastIndexOf('\\', s - 1))
                             list.Dirs.Add(rel.Substring(0, s));
                     }
-                    // Counts the depots whose manifest was actually read.
+                    // Counts the depots whose manifest was actually read. A depot whose manifest is
+                    // missing or encrypted is not counted, and then the list is incomplete.
                     used++;
                     break;
                 }
             }
-            if (used == 0 || list.Files.Count == 0) return null;
+            if (used < depots.Count || list.Files.Count == 0) return null;
             // A non-generic profile needs at least one of its DetectFiles among the stock files.
             if (!game.Generic && !game.DetectFiles.Any(f => list.Files.Contains(f))) return null;   //the depots are for something else
 

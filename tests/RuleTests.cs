@@ -87,14 +87,20 @@ namespace GTAIVModRemover.Tests
                 .Concat(BitConverter.GetBytes(0x1F4812BEu)).Concat(BitConverter.GetBytes(meta.Length)).Concat(meta).ToArray();
         }
 
-        static string SteamLibrary(byte[] manifest)
+        /// <summary>A library whose app manifest lists one depot per manifest given; a null one is missing from the depotcache.</summary>
+        static string SteamLibrary(params byte[][] manifests)
         {
             string root = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             Directory.CreateDirectory(Path.Combine(root, "steamapps"));
             Directory.CreateDirectory(Path.Combine(root, "depotcache"));
+            string depots = string.Empty;
+            for (int d = 0; d < manifests.Length; d++)
+            {
+                depots += "\t\t\"" + (12211 + d) + "\"\n\t\t{\n\t\t\t\"manifest\"\t\t\"555\"\n\t\t}\n";
+                if (manifests[d] != null) File.WriteAllBytes(Path.Combine(root, "depotcache", (12211 + d) + "_555.manifest"), manifests[d]);
+            }
             File.WriteAllText(Path.Combine(root, "steamapps", "appmanifest_12210.acf"), "\"AppState\"\n{\n\t\"appid\"\t\t\"12210\"\n" +
-                "\t\"installdir\"\t\t\"Game\"\n\t\"InstalledDepots\"\n\t{\n\t\t\"12211\"\n\t\t{\n\t\t\t\"manifest\"\t\t\"555\"\n\t\t}\n\t}\n}\n");
-            File.WriteAllBytes(Path.Combine(root, "depotcache", "12211_555.manifest"), manifest);
+                "\t\"installdir\"\t\t\"Game\"\n\t\"InstalledDepots\"\n\t{\n" + depots + "\t}\n}\n");
             return root + @"\steamapps\common\Game";
         }
 
@@ -111,6 +117,9 @@ namespace GTAIVModRemover.Tests
             Assert.Null(SteamFileList.TryLoad(dir, Profile("gtav")));
             Assert.Null(SteamFileList.TryLoad(SteamLibrary(Manifest(true, "GTAIV.exe")), Profile("gtaiv")));
             Assert.Null(SteamFileList.TryLoad(TestFolders.Make("GTAIV.exe"), Profile("gtaiv")));
+            // a second depot whose manifest is missing or has encrypted names leaves the list incomplete
+            Assert.Null(SteamFileList.TryLoad(SteamLibrary(Manifest(false, "GTAIV.exe"), null), Profile("gtaiv")));
+            Assert.Null(SteamFileList.TryLoad(SteamLibrary(Manifest(false, "GTAIV.exe"), Manifest(true, "pc/german.rpf")), Profile("gtaiv")));
         }
 
         [Fact]
