@@ -25,8 +25,8 @@ namespace GTAIVModRemover
 
             // Top-level folders judged stock are not listed but collected here, and they become
             // the deep-scan roots when a Steam list exists.
-            var liftedFolders = new List<string>();   //stock folders, searched in the deep scan
-            string notOp = "Not on the built-in list for " + game.Name + ". Could be a game file: check it before moving (unticked)";
+            var stockFolders = new List<string>();   //stock folders, searched in the deep scan
+            string notOnList = "Not on the built-in list for " + game.Name + ". Could be a game file: check it before moving (unticked)";
             // seen is keyed on RelativePath, ignoring case.
             Action<ModEntry> add = e => { if (seen.Add(e.RelativePath)) result.Add(e); };
 
@@ -35,16 +35,16 @@ namespace GTAIVModRemover
             {
                 // A folder is stock if the profile names it or Steam's folder set contains it.
                 bool stockFolder = game.RootFolders.Contains(d.Name) || (steam != null && steam.HasDir(d.Name));
-                if (stockFolder) { liftedFolders.Add(d.Name); continue; }
+                if (stockFolder) { stockFolders.Add(d.Name); continue; }
                 if (keepList.Contains(d.Name)) continue;
                 // Folders whose names end in " Mod Backups" are never listed.
                 if (d.Name.EndsWith(" Mod Backups", StringComparison.OrdinalIgnoreCase)) continue;
                 bool looks = ModRules.LooksLikeMod(d.Name, true, game);
-                // Folders not judged a mod are still listed, but unticked and with the notOp
+                // Folders not judged a mod are still listed, but unticked and with the notOnList
                 // warning as their reason.
                 bool isMod = game.TrustedStockList || steam != null || looks;
                 add(new ModEntry { FullPath = d.FullName, RelativePath = d.Name, IsDirectory = true, Size = DirSize(d),
-                    Reason = isMod ? ModRules.Describe(d.Name, true) : notOp, DefaultChecked = isMod });
+                    Reason = isMod ? ModRules.Describe(d.Name, true) : notOnList, DefaultChecked = isMod });
             }
 
             foreach (var f in di.GetFiles())
@@ -61,7 +61,7 @@ namespace GTAIVModRemover
                 // Names in UntickedByDefault get the normal reason but start unticked.
                 bool isMod = (game.TrustedStockList || steam != null || looks) && !ModRules.UntickedByDefault.Contains(f.Name);
                 add(new ModEntry { FullPath = f.FullName, RelativePath = f.Name, IsDirectory = false, Size = f.Length,
-                    Reason = game.TrustedStockList || steam != null || looks ? ModRules.Describe(f.Name, false) : notOp, DefaultChecked = isMod });
+                    Reason = game.TrustedStockList || steam != null || looks ? ModRules.Describe(f.Name, false) : notOnList, DefaultChecked = isMod });
             }
 
             //2) the game's own mod locations
@@ -79,7 +79,7 @@ namespace GTAIVModRemover
             }
 
             //3) deep scan: anything inside the folders mods use, that is not stock. With a Steam list the folders to look in are the ones that hold stock files.
-            var deepFolders = steam != null ? (IEnumerable<string>)liftedFolders : game.DeepScanFolders;
+            var deepFolders = steam != null ? (IEnumerable<string>)stockFolders : game.DeepScanFolders;
             // Length of the game path plus its separator. For C:\G\ the trimmed C:\G is 4
             // characters, so prefix is 5 and C:\G\a\b.dat becomes a\b.dat.
             int prefix = gameDir.TrimEnd('\\').Length + 1;

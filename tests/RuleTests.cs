@@ -33,8 +33,8 @@ namespace GTAIVModRemover.Tests
         {
             string dir = TestFolders.Make("Tool.exe", "dinput8.dll", "notes.dat", "data.rpf", @"Stuff\", @"Old Mod Backups\");
             GameProfile game = Games.MakeGeneric(dir);
-            string notOp = "Not on the built-in list for " + game.Name + ". Could be a game file: check it before moving (unticked)";
-            Assert.Equal(new[] { "Stuff|False|" + notOp, "dinput8.dll|True|ASI loader", "notes.dat|False|" + notOp },
+            string notOnList = "Not on the built-in list for " + game.Name + ". Could be a game file: check it before moving (unticked)";
+            Assert.Equal(new[] { "Stuff|False|" + notOnList, "dinput8.dll|True|ASI loader", "notes.dat|False|" + notOnList },
                 Scan(dir, game, null, Path.Combine(dir, "Tool.exe")));
         }
 
