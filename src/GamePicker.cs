@@ -30,7 +30,7 @@ namespace GTAIVModRemover
             MinimizeBox = false;
             MaximizeBox = false;
 
-            Label intl = new Label { Dock = DockStyle.Top, Height = 44, Padding = new Padding(8, 6, 8, 0), Text = intro };
+            Label introLabel = new Label { Dock = DockStyle.Top, Height = 44, Padding = new Padding(8, 6, 8, 0), Text = intro };
             lb = new ListBox { Dock = DockStyle.Fill, IntegralHeight = false };
             // The search runs synchronously inside the constructor, so the wait cursor covers the
             // time before the dialog appears.
@@ -72,7 +72,7 @@ namespace GTAIVModRemover
             // The Fill list is added first, so the docked label and button bar take their space
             // before it fills the rest.
             Controls.Add(lb);
-            Controls.Add(intl);
+            Controls.Add(introLabel);
             Controls.Add(bar);
             CancelButton = cancel;
         }
